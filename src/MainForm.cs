@@ -32,6 +32,7 @@ namespace NoteAlarm2000
         private int findStart = 0;
         private bool _noteIsDirty = false; // true when note needs saving
         private bool _forceExit = false; // bypass all checks, exit immediately
+        private FormWindowState _lastWindowState = FormWindowState.Normal;
         private const string WinStateKey = @"Software\NoteAlarm2000\WindowState";
         private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
         private const string AppName = "NoteAlarm2000";
@@ -1252,6 +1253,10 @@ namespace NoteAlarm2000
 
         private void MainForm_Resize(object sender, EventArgs e)
         {
+            // Only a change to Minimized hides: Mono raises Resize again, still minimized, when
+            // RestoreFromTray calls Show().
+            if (WindowState == FormWindowState.Minimized && _lastWindowState != FormWindowState.Minimized) Hide();
+            _lastWindowState = WindowState;
         }
 
         /// <summary>Restore from tray.</summary>
