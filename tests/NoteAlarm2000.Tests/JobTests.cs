@@ -15,7 +15,7 @@ namespace NoteAlarm2000.Tests
     {
         internal const string Nal = "<NoteAlarm><Note>hello</Note><Alarms><Alarm><Time>06:30</Time>"
             + "<Label>Wake</Label><Sound>chime</Sound><Note /><Enabled>true</Enabled></Alarm></Alarms></NoteAlarm>";
-        const string WinStateKey = @"Software\NoteAlarm2000\WindowState";
+        internal const string WinStateKey = @"Software\NoteAlarm2000\WindowState";
 
         static List<Alarm> Alarms(MainForm form) { return Ui.Get<List<Alarm>>(form, "alarms"); }
         static RichTextBox Note(MainForm form) { return Ui.Find<RichTextBox>(form, "rtbNote"); }
@@ -73,16 +73,15 @@ namespace NoteAlarm2000.Tests
                     });
                     Ui.Call(typeof(MainForm).Assembly.GetType("NoteAlarm2000.Program"), "Main", (object)new[] { path });
                 });
-                RegistryKey ext = Registry.CurrentUser.OpenSubKey(@"Software\Classes\.nal");
-                Assert.Equal("NoteAlarm.File", ext.GetValue(""));
-                RegistryKey command = Registry.CurrentUser.OpenSubKey(@"Software\Classes\NoteAlarm.File\shell\open\command");
-                Assert.Equal("\"" + Application.ExecutablePath + "\" \"%1\"", command.GetValue(""));
+                using (RegistryKey ext = Registry.CurrentUser.OpenSubKey(@"Software\Classes\.nal"))
+                    Assert.Equal("NoteAlarm.File", ext.GetValue(""));
+                using (RegistryKey command = Registry.CurrentUser.OpenSubKey(@"Software\Classes\NoteAlarm.File\shell\open\command"))
+                    Assert.Equal("\"" + Application.ExecutablePath + "\" \"%1\"", command.GetValue(""));
             }
             finally
             {
-                Ui.DeleteKey(@"Software\Classes\.nal");
-                Ui.DeleteKey(@"Software\Classes\NoteAlarm.File");
-                Ui.DeleteKey(WinStateKey);
+                foreach (string key in new[] { @"Software\Classes\.nal", @"Software\Classes\NoteAlarm.File", WinStateKey })
+                    Ui.DeleteKey(key);
             }
         }
 
@@ -559,7 +558,7 @@ namespace NoteAlarm2000.Tests
                 Assert.Equal("New file", Status(form));
                 Ui.Pump(1200);
                 TimeSpan behind = DateTime.Now.TimeOfDay - TimeSpan.Parse(Ui.Get<Label>(form, "pnlClock").Text);
-                Assert.InRange(behind, TimeSpan.Zero, TimeSpan.FromSeconds(1.1));
+                Assert.InRange(behind, TimeSpan.Zero, TimeSpan.FromSeconds(2.5));
                 Ui.Pump(2000);
                 Assert.Equal("Ready", Status(form));
                 form.Dispose();

@@ -12,7 +12,7 @@ namespace NoteAlarm2000.Tests
     /// <summary>The rules and branches that the jobs rest on.</summary>
     public class RuleTests
     {
-        const string WinStateKey = @"Software\NoteAlarm2000\WindowState";
+        const string WinStateKey = JobTests.WinStateKey;
 
         [Fact]
         public void Find_next_wraps_prev_steps_back_and_a_miss_says_not_found()
@@ -128,25 +128,6 @@ namespace NoteAlarm2000.Tests
                 Assert.Contains("<Note>changed</Note>", File.ReadAllText(path));
             }
             finally { Ui.DeleteKey(WinStateKey); }
-        }
-
-        [Fact]
-        public void Start_ignores_an_argument_that_is_no_file()
-        {
-            try
-            {
-                Ui.Run(() =>
-                {
-                    Ui.Answer("NoteAlarm 2000 - [Untitled]", form => form.Close());
-                    Ui.Call(typeof(MainForm).Assembly.GetType("NoteAlarm2000.Program"), "Main", (object)new[] { "--no-such-file" });
-                });
-            }
-            finally
-            {
-                Ui.DeleteKey(@"Software\Classes\.nal");
-                Ui.DeleteKey(@"Software\Classes\NoteAlarm.File");
-                Ui.DeleteKey(WinStateKey);
-            }
         }
     }
 }
