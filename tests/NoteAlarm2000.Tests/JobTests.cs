@@ -44,8 +44,10 @@ namespace NoteAlarm2000.Tests
             if (DateTime.Now.Second > 55) System.Threading.Thread.Sleep((61 - DateTime.Now.Second) * 1000);
         }
 
+        /// <summary>Adds an alarm twelve hours away, which cannot ring while a test runs.</summary>
         static Alarm AddAlarm(MainForm form, string label)
         {
+            Ui.Find<DarkDateTimePicker>(form, "dtpTime").Value = DateTime.Now.AddHours(12);
             Ui.Find<TextBox>(form, "txtLabel").Text = label;
             Ui.Find<Button>(form, "btnAdd").PerformClick();
             return Alarms(form).Last();
@@ -400,10 +402,13 @@ namespace NoteAlarm2000.Tests
             Ui.Run(() =>
             {
                 MainForm form = Ui.Show();
-                Ui.Find<DarkDateTimePicker>(form, "dtpTime").Value = DateTime.Today.AddHours(19).AddMinutes(30).AddSeconds(45);
+                DateTime at = DateTime.Now.AddHours(12);
+                Ui.Find<DarkDateTimePicker>(form, "dtpTime").Value = at;
                 Ui.Find<DarkComboBox>(form, "cboSound").SelectedItem = "chime";
-                Alarm alarm = AddAlarm(form, "  ");
-                Assert.Equal("19:30", alarm.Time);
+                Ui.Find<TextBox>(form, "txtLabel").Text = "  ";
+                Ui.Find<Button>(form, "btnAdd").PerformClick();
+                Alarm alarm = Alarms(form).Single();
+                Assert.Equal(at.ToString("HH:mm"), alarm.Time);
                 Assert.Equal("Alarm", alarm.Label);
                 Assert.Equal("chime", alarm.Sound);
                 Assert.Equal("Alarm", Ui.Find<ListView>(form, "lvAlarms").Items[0].SubItems[1].Text);

@@ -66,6 +66,7 @@ namespace NoteAlarm2000.Tests
             Ui.Run(() =>
             {
                 MainForm form = Ui.Show();
+                Ui.Get<Timer>(form, "alarmTimer").Stop(); // the test polls by itself
                 JobTests.WaitForMinuteStart();
                 string now = DateTime.Now.ToString("HH:mm");
                 var due = new Alarm { Time = now, Label = "due" };

@@ -31,7 +31,8 @@ namespace NoteAlarm2000.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
-            if (!thread.Join(60000)) throw new TimeoutException("a dialog was left open");
+            if (!thread.Join(60000))
+                throw new TimeoutException("left open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.Text)));
             if (error != null) throw new Exception(error.Message, error);
         }
 
@@ -43,19 +44,21 @@ namespace NoteAlarm2000.Tests
             return form;
         }
 
-        /// <summary>Answers every dialog titled <paramref name="title"/> that opens from now on.</summary>
+        /// <summary>
+        /// Answers every dialog titled <paramref name="title"/> that opens from now on, the topmost
+        /// first, as a user can only answer the dialog on top.
+        /// </summary>
         public static void Answer(string title, Action<Form> answer)
         {
             var answered = new HashSet<Form>();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (_, __) =>
             {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (dialog.Text != title || !dialog.Visible || !answered.Add(dialog)) continue;
-                    try { answer(dialog); }
-                    catch (Exception e) { answerError = answerError ?? e; dialog.Close(); }
-                }
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == title && f.Visible && !answered.Contains(f));
+                if (dialog == null) return;
+                answered.Add(dialog);
+                try { answer(dialog); }
+                catch (Exception e) { answerError = answerError ?? e; dialog.Close(); }
             };
             timer.Start();
         }
