@@ -113,11 +113,6 @@ namespace NoteAlarm2000.Tests
             return (T)target.GetType().GetField(field, Members).GetValue(target);
         }
 
-        public static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, Members).SetValue(target, value);
-        }
-
         public static void Pump(int milliseconds)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
