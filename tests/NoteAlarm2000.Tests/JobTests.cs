@@ -249,11 +249,12 @@ namespace NoteAlarm2000.Tests
                 Ui.Run(() =>
                 {
                     MainForm form = Ui.Show();
+                    Ui.Menu(form, "File", "New Window");
                     Note(form).Text = "unsaved";
                     string answer = "Cancel";
                     Ui.Answer("NoteAlarm 2000", box => Ui.Click(box, answer));
                     Ui.Menu(form, "File", "Exit");
-                    Assert.True(form.Visible);
+                    Assert.Equal(2, Application.OpenForms.OfType<MainForm>().Count());
                     answer = "No";
                     Ui.Menu(form, "File", "Exit");
                     Assert.Empty(Application.OpenForms.OfType<MainForm>());
