@@ -17,8 +17,8 @@ namespace NoteAlarm2000.Tests
             + "<Label>Wake</Label><Sound>chime</Sound><Note /><Enabled>true</Enabled></Alarm></Alarms></NoteAlarm>";
         internal const string WinStateKey = @"Software\NoteAlarm2000\WindowState";
 
-        static List<Alarm> Alarms(MainForm form) { return Ui.Get<List<Alarm>>(form, "alarms"); }
-        static RichTextBox Note(MainForm form) { return Ui.Find<RichTextBox>(form, "rtbNote"); }
+        internal static List<Alarm> Alarms(MainForm form) { return Ui.Get<List<Alarm>>(form, "alarms"); }
+        internal static RichTextBox Note(MainForm form) { return Ui.Find<RichTextBox>(form, "rtbNote"); }
         static string Status(MainForm form) { return Ui.Get<Label>(form, "pnlStatus").Text; }
 
         static NalFile ReadNal(string path)

@@ -20,7 +20,7 @@ namespace NoteAlarm2000.Tests
             Ui.Run(() =>
             {
                 MainForm form = Ui.Show();
-                RichTextBox note = Ui.Find<RichTextBox>(form, "rtbNote");
+                RichTextBox note = JobTests.Note(form);
                 note.Text = "aa xx AA aa";
                 Ui.Menu(form, "Edit", "Find...");
                 Ui.Find<TextBox>(form, "txtFind").Text = "aa";
@@ -50,10 +50,10 @@ namespace NoteAlarm2000.Tests
             {
                 MainForm form = Ui.Show();
                 Ui.Call(form, "OpenFileAtPath", text);
-                Assert.Equal(JobTests.Nal, Ui.Find<RichTextBox>(form, "rtbNote").Text);
-                Assert.Empty(Ui.Get<List<Alarm>>(form, "alarms"));
+                Assert.Equal(JobTests.Nal, JobTests.Note(form).Text);
+                Assert.Empty(JobTests.Alarms(form));
                 Ui.Call(form, "OpenFileAtPath", broken);
-                Assert.Equal("<NoteAlarm><Note>cut off", Ui.Find<RichTextBox>(form, "rtbNote").Text);
+                Assert.Equal("<NoteAlarm><Note>cut off", JobTests.Note(form).Text);
                 Assert.Equal("NoteAlarm 2000 - [broken.nal]", form.Text);
                 Assert.False(Ui.Get<bool>(form, "_noteIsDirty"));
                 form.Dispose();
@@ -73,7 +73,7 @@ namespace NoteAlarm2000.Tests
                 var off = new Alarm { Time = now, Label = "off", Enabled = false };
                 var later = new Alarm { Time = now, Label = "later", SnoozeUntil = DateTime.Now.AddMinutes(5) };
                 var snoozed = new Alarm { Time = DateTime.Now.AddHours(1).ToString("HH:mm"), Label = "snoozed", SnoozeUntil = DateTime.Now.AddSeconds(-1) };
-                Ui.Get<List<Alarm>>(form, "alarms").AddRange(new[] { due, off, later, snoozed });
+                JobTests.Alarms(form).AddRange(new[] { due, off, later, snoozed });
                 var rung = new List<string>();
                 Ui.Answer("*** ALARM ***", dialog =>
                 {
@@ -121,7 +121,7 @@ namespace NoteAlarm2000.Tests
                 {
                     MainForm form = Ui.Show();
                     Ui.Call(form, "OpenFileAtPath", path);
-                    Ui.Find<RichTextBox>(form, "rtbNote").Text = "changed";
+                    JobTests.Note(form).Text = "changed";
                     Ui.Answer("NoteAlarm 2000", box => Ui.Click(box, "Yes"));
                     form.Close();
                     Assert.True(form.IsDisposed);
