@@ -30,7 +30,8 @@ namespace NoteAlarm2000
             _stop = false;
             _loopThread = new Thread(delegate()
             {
-                while (!_stop)
+                // A loop that a newer StartLoop replaced ends too, though the flag was cleared again.
+                while (!_stop && _loopThread == Thread.CurrentThread)
                 {
                     Play(sound);
                     // Rechecking the flag skips the 1.5 s pause when Stop arrives during playback.
@@ -49,7 +50,7 @@ namespace NoteAlarm2000
             if (_loopThread != null && _loopThread.IsAlive)
             {
                 // Waits at most 500 ms; a pattern longer than that may keep sounding briefly after
-                // Stop returns, but the thread ends at the next flag check.
+                // Stop returns, but the thread ends at the next check of the flag and the thread.
                 _loopThread.Join(500);
                 _loopThread = null;
             }

@@ -39,7 +39,7 @@ namespace NoteAlarm2000
             bool selected = (e.State & DrawItemState.Selected) != 0;
             Color bg = IsDark ? (selected ? DkHover : DkBg) : (selected ? SystemColors.Highlight : SystemColors.Window);
             Color fg = IsDark ? DkText : (selected ? SystemColors.HighlightText : SystemColors.WindowText);
-            e.Graphics.FillRectangle(new SolidBrush(bg), e.Bounds);
+            using (SolidBrush b = new SolidBrush(bg)) e.Graphics.FillRectangle(b, e.Bounds);
             TextRenderer.DrawText(e.Graphics, Items[e.Index].ToString(), e.Font, new Rectangle(e.Bounds.X + 2, e.Bounds.Y, e.Bounds.Width - 2, e.Bounds.Height), fg, TextFormatFlags.VerticalCenter);
         }
 
@@ -68,8 +68,8 @@ namespace NoteAlarm2000
                 var textRect = new Rectangle(2, 2, Width - 22, Height - 4);
                 var btnRect = new Rectangle(Width - 20, 0, 20, Height);
 
-                g.FillRectangle(new SolidBrush(DkBg), textRect);
-                g.FillRectangle(new SolidBrush(DkBtn), btnRect);
+                using (SolidBrush b = new SolidBrush(DkBg)) g.FillRectangle(b, textRect);
+                using (SolidBrush b = new SolidBrush(DkBtn)) g.FillRectangle(b, btnRect);
 
                 // With no selection an empty face is drawn rather than the edit text.
                 string txt = SelectedItem != null ? SelectedItem.ToString() : "";

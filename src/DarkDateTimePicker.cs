@@ -22,7 +22,7 @@ namespace NoteAlarm2000
                 {
                     // The rightmost 18 pixels are left to the native drop-down button.
                     var rect = new Rectangle(0, 0, Width - 18, Height);
-                    g.FillRectangle(new SolidBrush(DkBg), rect);
+                    using (SolidBrush b = new SolidBrush(DkBg)) g.FillRectangle(b, rect);
                     // The text is always drawn in a 12-hour time form, whatever Format is set.
                     TextRenderer.DrawText(g, Value.ToString("hh:mm:ss tt"), Font,
                         new Rectangle(rect.X + 2, rect.Y, rect.Width - 2, rect.Height),

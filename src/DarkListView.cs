@@ -54,7 +54,7 @@ namespace NoteAlarm2000
             Color panelBg = IsDark ? DkPanel : SystemColors.Control;
             Color panelFg = IsDark ? DkText : SystemColors.ControlText;
 
-            e.Graphics.FillRectangle(new SolidBrush(panelBg), HeaderPanel.ClientRectangle);
+            using (SolidBrush b = new SolidBrush(panelBg)) e.Graphics.FillRectangle(b, HeaderPanel.ClientRectangle);
 
             int x = 0;
             // Column rectangles are laid out left to right from their widths; a 100 and a 60 wide
@@ -72,8 +72,8 @@ namespace NoteAlarm2000
             // Space to the right of the last column is filled so nothing stale remains there.
             if (x < HeaderPanel.Width)
             {
-                e.Graphics.FillRectangle(new SolidBrush(panelBg),
-                    new Rectangle(x, 0, HeaderPanel.Width - x, HeaderPanel.Height));
+                using (SolidBrush b = new SolidBrush(panelBg))
+                    e.Graphics.FillRectangle(b, new Rectangle(x, 0, HeaderPanel.Width - x, HeaderPanel.Height));
             }
         }
 

@@ -501,6 +501,7 @@ namespace NoteAlarm2000
                 rtbNote.Font = new Font("Courier New", (float)newSize);
                 SetStatus("Font size: " + newSize.ToString() + "px");
             }
+            dlg.Dispose();
         }
 
         // -------------------------------------------------------
@@ -590,9 +591,10 @@ namespace NoteAlarm2000
             string q = txtFind.Text;
             string txt = rtbNote.Text;
             if (q.Length == 0) return;
-            // The search ignores case and starts at findStart. A miss after a non-zero start
-            // retries once from 0, so searching wraps round the end. A miss from 0 is a real miss.
-            int idx = txt.IndexOf(q, findStart, StringComparison.OrdinalIgnoreCase);
+            // The search ignores case and starts at findStart, or at the end of a note that has
+            // since got shorter. A miss after a non-zero start retries once from 0, so searching
+            // wraps round the end. A miss from 0 is a real miss.
+            int idx = txt.IndexOf(q, Math.Min(findStart, txt.Length), StringComparison.OrdinalIgnoreCase);
             if (idx < 0 && findStart > 0)
             {
                 findStart = 0;
@@ -633,9 +635,10 @@ namespace NoteAlarm2000
             if (q.Length == 0) return;
             // findStart sits just past the current match, so this points one character before that
             // match. A match at 10 of length 3 gives findStart 13, and the search begins at 9.
-            // Below 0, the search wraps to the end of the text.
+            // Below 0, or past the end of a note that has since got shorter, the search starts at
+            // the end of the text.
             int searchEnd = (findStart - q.Length) - 1;
-            if (searchEnd < 0) searchEnd = txt.Length - 1;
+            if (searchEnd < 0 || searchEnd >= txt.Length) searchEnd = txt.Length - 1;
             int last = -1;
             for (int i = searchEnd; i >= 0; i--)
             {
@@ -773,7 +776,7 @@ namespace NoteAlarm2000
                 _noteIsDirty = false;
                 Text = "NoteAlarm 2000 - [" + Path.GetFileName(path) + "]";
             }
-            catch { }
+            catch (Exception ex) { ShowFileError(ex); }
         }
 
         private void FileNew()
@@ -794,7 +797,9 @@ namespace NoteAlarm2000
                 if (dlg.ShowDialog() != DialogResult.OK) return;
                 // This repeats OpenFileAtPath except for the status message. A change to the
                 // parsing needs to be made in both places.
-                string content = System.IO.File.ReadAllText(dlg.FileName, System.Text.Encoding.UTF8);
+                string content;
+                try { content = System.IO.File.ReadAllText(dlg.FileName, System.Text.Encoding.UTF8); }
+                catch (Exception ex) { ShowFileError(ex); return; }
                 bool isNal = System.IO.Path.GetExtension(dlg.FileName).ToLower() == ".nal";
                 if (isNal)
                 {
@@ -852,7 +857,8 @@ namespace NoteAlarm2000
                 dlg.Filter = "Text Files (*.txt)|*.txt";
                 dlg.FileName = "note.txt";
                 if (dlg.ShowDialog() != DialogResult.OK) return;
-                System.IO.File.WriteAllText(dlg.FileName, rtbNote.Text, System.Text.Encoding.UTF8);
+                try { System.IO.File.WriteAllText(dlg.FileName, rtbNote.Text, System.Text.Encoding.UTF8); }
+                catch (Exception ex) { ShowFileError(ex); return; }
                 SetStatus("Note saved as .txt");
             }
         }
@@ -868,8 +874,12 @@ namespace NoteAlarm2000
                 // path and dirty flag are unchanged.
                 NalFile nal = new NalFile { Note = "", Alarms = alarms };
                 XmlSerializer s = new XmlSerializer(typeof(NalFile));
-                using (StreamWriter sw = new StreamWriter(dlg.FileName, false, System.Text.Encoding.UTF8))
-                    s.Serialize(sw, nal);
+                try
+                {
+                    using (StreamWriter sw = new StreamWriter(dlg.FileName, false, System.Text.Encoding.UTF8))
+                        s.Serialize(sw, nal);
+                }
+                catch (Exception ex) { ShowFileError(ex); return; }
                 SetStatus("Alarms saved");
             }
         }
@@ -878,9 +888,14 @@ namespace NoteAlarm2000
         {
             NalFile nal = new NalFile { Note = rtbNote.Text, Alarms = alarms };
             XmlSerializer s = new XmlSerializer(typeof(NalFile));
-            // false means the file is overwritten, not appended to.
-            using (StreamWriter sw = new StreamWriter(path, false, System.Text.Encoding.UTF8))
-                s.Serialize(sw, nal);
+            // false means the file is overwritten, not appended to. A write that fails leaves the
+            // note dirty.
+            try
+            {
+                using (StreamWriter sw = new StreamWriter(path, false, System.Text.Encoding.UTF8))
+                    s.Serialize(sw, nal);
+            }
+            catch (Exception ex) { ShowFileError(ex); return; }
             _noteIsDirty = false;
             SetStatus("Saved");
         }
@@ -1015,14 +1030,12 @@ namespace NoteAlarm2000
                     // messages, so timer ticks still arrive while it is up.
                     a.Fired = true;
                     FireAlarm(a);
-                    System.Threading.Timer tmr = null;
                     // After 60 s the flag clears, so the same time can ring again on a later day.
-                    // This callback runs on a thread-pool thread, not the UI thread.
-                    tmr = new System.Threading.Timer((_) =>
-                    {
-                        a.Fired = false;
-                        if (tmr != null) tmr.Dispose();
-                    }, null, 60000, System.Threading.Timeout.Infinite);
+                    // A Forms timer stays referenced while it runs and ticks on the UI thread.
+                    Timer tmr = new Timer();
+                    tmr.Interval = 60000;
+                    tmr.Tick += (_, __) => { a.Fired = false; tmr.Stop(); tmr.Dispose(); };
+                    tmr.Start();
                 }
             }
         }
@@ -1229,9 +1242,10 @@ namespace NoteAlarm2000
                 AlarmSoundPlayer.Stop();
                 return;
             }
-            // Only a user close prompts. Closes for other reasons, such as Windows shutting down,
-            // skip the prompt and the window-state save.
-            if (e.CloseReason == CloseReason.UserClosing)
+            // A user close prompts, and so does another window's exit, which asks every window
+            // before any closes. Closes for other reasons, such as Windows shutting down, skip the
+            // prompt and the window-state save.
+            if (e.CloseReason == CloseReason.UserClosing || e.CloseReason == CloseReason.ApplicationExitCall)
             {
                 if (IsNoteUnsaved())
                 {
@@ -1240,13 +1254,19 @@ namespace NoteAlarm2000
                         "NoteAlarm 2000",
                         MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
                     if (r == DialogResult.Cancel) { e.Cancel = true; return; }
-                    // If Save As is cancelled inside FileSave, closing still goes ahead.
                     if (r == DialogResult.Yes) FileSave();
+                    // A cancelled Save As or a failed save leaves the note dirty, and the window
+                    // stays.
+                    if (r == DialogResult.Yes && IsNoteUnsaved()) { e.Cancel = true; return; }
                 }
+                // Asked for another window's exit, this window only answers. The window the user
+                // closed saves the state and exits.
+                if (e.CloseReason == CloseReason.ApplicationExitCall) return;
+                if (!AskOtherWindows()) { e.Cancel = true; return; }
                 SaveWindowState();
                 _forceExit = true;
                 // Closing any window exits the whole application, including other windows opened
-                // with New Window.
+                // with New Window, which have answered already.
                 Application.Exit();
             }
         }
@@ -1280,12 +1300,35 @@ namespace NoteAlarm2000
                     MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
                 if (r == DialogResult.Cancel) return;
                 if (r == DialogResult.Yes) FileSave();
+                // A cancelled Save As or a failed save leaves the note dirty, and nothing exits.
+                if (r == DialogResult.Yes && IsNoteUnsaved()) return;
             }
+            if (!AskOtherWindows()) return;
             // The window state is saved before exit and also after a Yes or No answer, but not
             // after Cancel.
             SaveWindowState();
             _forceExit = true;
             Application.Exit();
+        }
+
+        /// <summary>
+        /// Asks every other window about its unsaved note before any window closes, as Mono's
+        /// Application.Exit closes each window before it asks the next. False when one of them is
+        /// cancelled; else they close later without asking again.
+        /// </summary>
+        private bool AskOtherWindows()
+        {
+            List<MainForm> others = new List<MainForm>();
+            foreach (Form f in Application.OpenForms)
+                if (f is MainForm && f != this) others.Add((MainForm)f);
+            foreach (MainForm m in others)
+            {
+                FormClosingEventArgs ask = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+                m.MainForm_FormClosing(m, ask);
+                if (ask.Cancel) return false;
+            }
+            foreach (MainForm m in others) m._forceExit = true;
+            return true;
         }
 
         /// <summary>True if note has unsaved changes.</summary>
@@ -1461,6 +1504,7 @@ namespace NoteAlarm2000
             // The client height is fitted to the laid-out content plus room for the OK button.
             dlg.ClientSize = new Size(300, y + 36);
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         private void ShowAbout()
@@ -1502,6 +1546,7 @@ namespace NoteAlarm2000
 
             dlg.ClientSize = new Size(300, y + 36);
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         private void AddAboutLabel(Form f, string text, ref int y, bool bold)
@@ -1516,6 +1561,12 @@ namespace NoteAlarm2000
             // Rows are a fixed 18 px, so long text is clipped rather than wrapped onto the next
             // label.
             y += 18;
+        }
+
+        /// <summary>Tells the user that a file could not be read or written.</summary>
+        private void ShowFileError(Exception ex)
+        {
+            MessageBox.Show(ex.Message, "NoteAlarm 2000", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         private void SetStatus(string msg)

@@ -159,6 +159,12 @@ namespace NoteAlarm2000.Tests
                 Assert.Equal("NoteAlarm 2000 - [open.nal]", form.Text);
                 Assert.Equal("Opened: open.nal", Status(form));
                 Assert.False(Ui.Get<bool>(form, "_noteIsDirty"));
+                bool told = false;
+                Ui.Answer("NoteAlarm 2000", box => { told = true; Ui.Click(box, "OK"); });
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None)) // as another program locks it
+                    Ui.Find<Button>(form, "tb_Open").PerformClick();
+                Assert.True(told);
+                Assert.Equal("hello", Note(form).Text);
                 form.Dispose();
             });
         }
@@ -182,6 +188,13 @@ namespace NoteAlarm2000.Tests
                 Assert.Equal("second", saved.Note);
                 Assert.Equal("Tea", saved.Alarms.Single().Label);
                 Assert.False(Ui.Get<bool>(form, "_noteIsDirty"));
+                Note(form).Text = "third";
+                bool told = false;
+                Ui.Answer("NoteAlarm 2000", box => { told = true; Ui.Click(box, "OK"); });
+                using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                    Key(form, Keys.Control | Keys.S);
+                Assert.True(told);
+                Assert.True(Ui.Get<bool>(form, "_noteIsDirty"));
                 form.Dispose();
             });
         }
@@ -250,13 +263,19 @@ namespace NoteAlarm2000.Tests
                 {
                     MainForm form = Ui.Show();
                     Ui.Menu(form, "File", "New Window");
+                    Note(Application.OpenForms.OfType<MainForm>().Single(f => f != form)).Text = "unsaved too";
                     Note(form).Text = "unsaved";
-                    string answer = "Cancel";
-                    Ui.Answer("NoteAlarm 2000", box => Ui.Click(box, answer));
+                    // This window, then the other one, answers each Exit in turn.
+                    var answers = new Queue<string>(new[] { "Cancel", "Yes", "No", "Cancel", "No", "No" });
+                    Ui.Answer("NoteAlarm 2000", box => Ui.Click(box, answers.Dequeue()));
+                    Ui.Answer("Save As", dialog => Ui.Click(dialog, "Cancel"));
+                    for (int exits = 0; exits < 3; exits++)
+                    {
+                        Ui.Menu(form, "File", "Exit");
+                        Assert.Equal(2, Application.OpenForms.OfType<MainForm>().Count());
+                    }
                     Ui.Menu(form, "File", "Exit");
-                    Assert.Equal(2, Application.OpenForms.OfType<MainForm>().Count());
-                    answer = "No";
-                    Ui.Menu(form, "File", "Exit");
+                    Assert.Empty(answers);
                     Assert.Empty(Application.OpenForms.OfType<MainForm>());
                     Assert.Equal(form.Width, Registry.CurrentUser.OpenSubKey(WinStateKey).GetValue("Width"));
                 });

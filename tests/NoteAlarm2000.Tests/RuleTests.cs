@@ -37,6 +37,16 @@ namespace NoteAlarm2000.Tests
                 Assert.Equal("Not found", status.Text);
                 Assert.Equal(Color.Red, status.ForeColor);
                 Assert.Equal(0, Ui.Get<int>(form, "findStart"));
+                // A note cut shorter than the last match's end: Next wraps to the top, Prev starts at the end.
+                Ui.Find<TextBox>(form, "txtFind").Text = "aa";
+                foreach (string button in new[] { "Next", "Prev" })
+                {
+                    note.Text = "aa xx AA aa";
+                    Ui.Click(form, "Prev");
+                    note.Text = "aa";
+                    Ui.Click(form, button);
+                    Assert.Equal(new object[] { 0, "Found" }, new object[] { note.SelectionStart, status.Text });
+                }
                 form.Dispose();
             });
         }
@@ -112,7 +122,7 @@ namespace NoteAlarm2000.Tests
         }
 
         [Fact]
-        public void Closing_the_window_with_yes_saves_the_note_to_its_file()
+        public void Closing_the_window_with_yes_saves_the_note_to_its_file_and_a_failed_save_keeps_it_open()
         {
             string path = Ui.TempFile("close.nal", JobTests.Nal);
             try
@@ -122,7 +132,10 @@ namespace NoteAlarm2000.Tests
                     MainForm form = Ui.Show();
                     Ui.Call(form, "OpenFileAtPath", path);
                     JobTests.Note(form).Text = "changed";
-                    Ui.Answer("NoteAlarm 2000", box => Ui.Click(box, "Yes"));
+                    Ui.Answer("NoteAlarm 2000", box => Ui.Click(box, Ui.All<Button>(box).Any(b => b.Text == "Yes") ? "Yes" : "OK"));
+                    using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                        form.Close();
+                    Assert.False(form.IsDisposed);
                     form.Close();
                     Assert.True(form.IsDisposed);
                 });
