@@ -78,9 +78,9 @@ namespace NoteAlarm2000
             // Each Beep call blocks for its duration, so one pattern takes about 760 ms here (3 ×
             // 200 + 2 × 80).
             Beep(880, 200);
-            System.Threading.Thread.Sleep(80);
+            Thread.Sleep(80);
             Beep(880, 200);
-            System.Threading.Thread.Sleep(80);
+            Thread.Sleep(80);
             Beep(880, 200);
         }
 
@@ -90,7 +90,7 @@ namespace NoteAlarm2000
             foreach (var f in notes)
             {
                 Beep((uint)f, 180);
-                System.Threading.Thread.Sleep(20);
+                Thread.Sleep(20);
             }
         }
 
@@ -99,7 +99,7 @@ namespace NoteAlarm2000
             for (int i = 0; i < 6; i++)
             {
                 Beep(660, 100);
-                System.Threading.Thread.Sleep(80);
+                Thread.Sleep(80);
             }
         }
 
@@ -108,7 +108,7 @@ namespace NoteAlarm2000
             Beep(400, 150);
             Beep(800, 150);
             Beep(400, 150);
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
             Beep(400, 150);
             Beep(800, 150);
         }
@@ -119,7 +119,7 @@ namespace NoteAlarm2000
             foreach (var f in notes)
             {
                 Beep((uint)f, 220);
-                System.Threading.Thread.Sleep(30);
+                Thread.Sleep(30);
             }
         }
     }

@@ -20,11 +20,11 @@ namespace NoteAlarm2000
         private static readonly Color DkText    = Color.FromArgb(220, 220, 220);
 
         public bool IsDark { get; set; }
-        public System.Windows.Forms.Panel HeaderPanel { get; private set; }
+        public Panel HeaderPanel { get; private set; }
 
         public DarkListView()
         {
-            HeaderPanel = new System.Windows.Forms.Panel();
+            HeaderPanel = new Panel();
             HeaderPanel.Height = 20;
             HeaderPanel.BackColor = SystemColors.Control;
             HeaderPanel.Paint += HeaderPanel_Paint;

@@ -68,8 +68,8 @@ namespace NoteAlarm2000
         private void BuildForm()
         {
             Text = "NoteAlarm 2000 - [Untitled]";
-            Size = new System.Drawing.Size(900, 650);
-            MinimumSize = new System.Drawing.Size(700, 500);
+            Size = new Size(900, 650);
+            MinimumSize = new Size(700, 500);
             Font = new Font("Courier New", 9f, FontStyle.Regular);
             StartPosition = FormStartPosition.CenterScreen;
             ShowInTaskbar = true;
@@ -798,9 +798,9 @@ namespace NoteAlarm2000
                 // This repeats OpenFileAtPath except for the status message. A change to the
                 // parsing needs to be made in both places.
                 string content;
-                try { content = System.IO.File.ReadAllText(dlg.FileName, System.Text.Encoding.UTF8); }
+                try { content = File.ReadAllText(dlg.FileName, System.Text.Encoding.UTF8); }
                 catch (Exception ex) { ShowFileError(ex); return; }
-                bool isNal = System.IO.Path.GetExtension(dlg.FileName).ToLower() == ".nal";
+                bool isNal = Path.GetExtension(dlg.FileName).ToLower() == ".nal";
                 if (isNal)
                 {
                     try
@@ -824,8 +824,8 @@ namespace NoteAlarm2000
                 }
                 currentFilePath = dlg.FileName;
                 _noteIsDirty = false;
-                Text = "NoteAlarm 2000 - [" + System.IO.Path.GetFileName(dlg.FileName) + "]";
-                SetStatus("Opened: " + System.IO.Path.GetFileName(dlg.FileName));
+                Text = "NoteAlarm 2000 - [" + Path.GetFileName(dlg.FileName) + "]";
+                SetStatus("Opened: " + Path.GetFileName(dlg.FileName));
             }
         }
 
@@ -857,7 +857,7 @@ namespace NoteAlarm2000
                 dlg.Filter = "Text Files (*.txt)|*.txt";
                 dlg.FileName = "note.txt";
                 if (dlg.ShowDialog() != DialogResult.OK) return;
-                try { System.IO.File.WriteAllText(dlg.FileName, rtbNote.Text, System.Text.Encoding.UTF8); }
+                try { File.WriteAllText(dlg.FileName, rtbNote.Text, System.Text.Encoding.UTF8); }
                 catch (Exception ex) { ShowFileError(ex); return; }
                 SetStatus("Note saved as .txt");
             }
@@ -1216,9 +1216,9 @@ namespace NoteAlarm2000
 
             try
             {
-                string icoFile = System.IO.Path.Combine(
-                    System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "icon.ico");
-                if (System.IO.File.Exists(icoFile))
+                string icoFile = Path.Combine(
+                    Path.GetDirectoryName(Application.ExecutablePath), "icon.ico");
+                if (File.Exists(icoFile))
                     trayIcon.Icon = new Icon(icoFile);
                 else
                     trayIcon.Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
