@@ -197,52 +197,50 @@ namespace NoteAlarm2000
             p.BackColor = SystemColors.Control;
             p.BorderStyle = BorderStyle.Fixed3D;
 
-            int lx = 48; // label width
-            int tx = 148; // control width
-            int px = 4; // pad x
-            // Despite its name, y is the x position (55) of the input column. y2 is the running
-            // row position.
-            int y = 55; // control x
-            int y2 = 4;  // row y start
+            int labelW = 48;
+            int fieldW = 148;
+            int x = 4;
+            int fieldX = 55;
+            int y = 4;
 
-            AddFormLabel(p, "lblFTime", "Time:", px, y2, lx);
+            AddFormLabel(p, "lblFTime", "Time:", x, y, labelW);
             DarkDateTimePicker dtp = new DarkDateTimePicker();
             dtp.Name = "dtpTime";
             dtp.Format = DateTimePickerFormat.Custom;
             dtp.CustomFormat = "hh:mm:ss tt";
             dtp.ShowUpDown = true;
-            dtp.Bounds = new Rectangle(y, y2, tx, 22);
+            dtp.Bounds = new Rectangle(fieldX, y, fieldW, 22);
             p.Controls.Add(dtp);
             // Each row advances 24 px: a 22 px control plus a 2 px gap. The sound row advances 26
             // so the buttons sit a little lower.
-            y2 += 24;
+            y += 24;
 
-            AddFormLabel(p, "lblFLabel", "Label:", px, y2, lx);
+            AddFormLabel(p, "lblFLabel", "Label:", x, y, labelW);
             TextBox txt = new TextBox();
             txt.Name = "txtLabel";
             txt.Font = new Font("Courier New", 9f, FontStyle.Regular);
-            txt.Bounds = new Rectangle(y, y2, tx, 22);
+            txt.Bounds = new Rectangle(fieldX, y, fieldW, 22);
             p.Controls.Add(txt);
-            y2 += 24;
+            y += 24;
 
-            AddFormLabel(p, "lblFSound", "Sound:", px, y2, lx);
+            AddFormLabel(p, "lblFSound", "Sound:", x, y, labelW);
             DarkComboBox cbo = new DarkComboBox();
             cbo.Name = "cboSound";
             cbo.Font = new Font("Courier New", 9f, FontStyle.Regular);
-            cbo.Bounds = new Rectangle(y, y2, tx, 22);
+            cbo.Bounds = new Rectangle(fieldX, y, fieldW, 22);
             cbo.DropDownStyle = ComboBoxStyle.DropDownList;
             cbo.Items.AddRange(new object[] { "beep", "chime", "pulse", "digital", "gentle" });
             // A selection is set here, so SelectedItem is never null when Preview or Add reads it.
             cbo.SelectedIndex = 0;
             p.Controls.Add(cbo);
-            y2 += 26;
+            y += 26;
 
             // Preview button
             Button btnPrev = new Button();
             btnPrev.Name = "btnPreview";
             btnPrev.Text = "Preview";
             btnPrev.Font = new Font("Courier New", 8f);
-            btnPrev.Bounds = new Rectangle(px, y2, 68, 22);
+            btnPrev.Bounds = new Rectangle(x, y, 68, 22);
             // The preview plays whatever sound is currently selected in the combo, not a saved
             // alarm's sound.
             btnPrev.Click += (_, __) => AlarmSoundPlayer.Preview(cbo.SelectedItem.ToString());
@@ -252,7 +250,7 @@ namespace NoteAlarm2000
             btnAdd.Name = "btnAdd";
             btnAdd.Text = "+ Add";
             btnAdd.Font = new Font("Courier New", 8f, FontStyle.Bold);
-            btnAdd.Bounds = new Rectangle(px + 72, y2, 58, 22);
+            btnAdd.Bounds = new Rectangle(x + 72, y, 58, 22);
             // The panel is passed in so the handler can find its inputs by their control names.
             // Those names must match the lookups in AddAlarmFromForm.
             btnAdd.Click += (_, __) => AddAlarmFromForm(p);
