@@ -1073,9 +1073,9 @@ namespace NoteAlarm2000
 
             // Each role colour maps to a dark or a system colour. All the sections below pick from
             // these so the two themes stay consistent.
-            Color formBg = isDark ? DkBg : SystemColors.Window;
-            Color formBg2 = isDark ? DkPanel : SystemColors.Control;
-            Color formBg3 = isDark ? DkPanel : SystemColors.ControlLight;
+            Color inputBg = isDark ? DkBg : SystemColors.Window;
+            Color panelBg = isDark ? DkPanel : SystemColors.Control;
+            Color headerBg = isDark ? DkPanel : SystemColors.ControlLight;
             Color formFg = isDark ? DkText : SystemColors.ControlText;
             Color inputFg = isDark ? DkText : SystemColors.WindowText;
             Color btnBg = isDark ? DkBtn : SystemColors.Control;
@@ -1091,12 +1091,12 @@ namespace NoteAlarm2000
             lvAlarms.ApplyTheme(isDark);
             // These colours are set after ApplyTheme, so they override whatever ApplyTheme chose
             // for BackColor and ForeColor.
-            lvAlarms.BackColor = formBg;
+            lvAlarms.BackColor = inputBg;
             lvAlarms.ForeColor = inputFg;
             lvAlarms.Invalidate();
 
             // Alarm form panel theme
-            ApplyThemeToPanel(alarmFormPanel, formBg2, formBg, inputFg, btnBg);
+            ApplyThemeToPanel(alarmFormPanel, panelBg, inputBg, inputFg, btnBg);
 
             // Panels
             split.Panel1.BackColor = isDark ? DkBg : SystemColors.Control;
@@ -1104,7 +1104,7 @@ namespace NoteAlarm2000
             split.BackColor = btnBorder;
 
             // Toolbar
-            toolBar.BackColor = formBg2;
+            toolBar.BackColor = panelBg;
             foreach (Control c in toolBar.Controls)
             {
                 if (c is Button)
@@ -1119,25 +1119,25 @@ namespace NoteAlarm2000
             }
 
             // Find bar
-            findPanel.BackColor = formBg2;
+            findPanel.BackColor = panelBg;
             foreach (Control c in findPanel.Controls)
             {
                 c.ForeColor = formFg;
-                if (c is TextBox) { ((TextBox)c).BackColor = formBg; ((TextBox)c).ForeColor = inputFg; }
+                if (c is TextBox) { ((TextBox)c).BackColor = inputBg; ((TextBox)c).ForeColor = inputFg; }
                 if (c is Button) ((Button)c).BackColor = btnBg;
-                if (c is Label) ((Label)c).BackColor = formBg2;
+                if (c is Label) ((Label)c).BackColor = panelBg;
             }
 
             // Section-header labels need manual updates
-            SetLabelTheme("lblNoteHead", split.Panel1.Controls, formBg3, formFg);
-            SetLabelTheme("lblAlarmHead", split.Panel2.Controls, formBg3, formFg);
-            SetLabelTheme("lblHint", split.Panel2.Controls, formBg2, isDark ? DkSubText : SystemColors.GrayText);
+            SetLabelTheme("lblNoteHead", split.Panel1.Controls, headerBg, formFg);
+            SetLabelTheme("lblAlarmHead", split.Panel2.Controls, headerBg, formFg);
+            SetLabelTheme("lblHint", split.Panel2.Controls, panelBg, isDark ? DkSubText : SystemColors.GrayText);
 
             // Status bar
-            statusBar.BackColor = formBg2;
-            pnlStatus.BackColor = formBg2; pnlStatus.ForeColor = formFg;
-            pnlAlarmCount.BackColor = formBg2; pnlAlarmCount.ForeColor = formFg;
-            pnlClock.BackColor = formBg2; pnlClock.ForeColor = formFg;
+            statusBar.BackColor = panelBg;
+            pnlStatus.BackColor = panelBg; pnlStatus.ForeColor = formFg;
+            pnlAlarmCount.BackColor = panelBg; pnlAlarmCount.ForeColor = formFg;
+            pnlClock.BackColor = panelBg; pnlClock.ForeColor = formFg;
 
             SetStatus("Theme: " + (isDark ? "Dark" : "Light"));
         }
