@@ -113,17 +113,15 @@ namespace NoteAlarm2000
             int x = 68;
             foreach (int minutes in snoozeMinutes)
             {
-                // A per-iteration copy so each button's handler keeps its own minutes value.
-                int capturedMinutes = minutes;
                 Button btnSnooze = new Button();
-                btnSnooze.Text = capturedMinutes + "m";
+                btnSnooze.Text = minutes + "m";
                 btnSnooze.Font = new Font("Courier New", 8f);
                 // Four 44 px buttons on a 48 px step from x = 68 end at 68 + 3 × 48 + 44 = 256,
                 // inside the 300 px width.
                 btnSnooze.Bounds = new Rectangle(x, y, 44, 22);
                 btnSnooze.Click += delegate
                 {
-                    SnoozeMinutes = capturedMinutes;
+                    SnoozeMinutes = minutes;
                     // Setting DialogResult closes a modal dialog; OK means snooze with
                     // SnoozeMinutes, Cancel with Dismissed set means dismiss.
                     DialogResult = DialogResult.OK;

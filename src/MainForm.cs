@@ -324,10 +324,9 @@ namespace NoteAlarm2000
             MenuItem fontMenu = new MenuItem("&Font Size");
             foreach (int sz in new[] { 8, 10, 11, 12, 13, 14, 15, 16, 18, 20, 24, 28, 32 })
             {
-                int cap = sz;
-                // cap is the size for this item. Each menu entry sets a fresh Courier New font of
-                // that size, which drops any style the note font had.
-                fontMenu.MenuItems.Add(cap.ToString() + "px", (_, __) => rtbNote.Font = new Font("Courier New", (float)cap));
+                // Each menu entry sets a fresh Courier New font of its size, which drops any style
+                // the note font had.
+                fontMenu.MenuItems.Add(sz.ToString() + "px", (_, __) => rtbNote.Font = new Font("Courier New", sz));
             }
             viewMenu.MenuItems.Add(fontMenu);
             viewMenu.MenuItems.Add("-");
@@ -401,9 +400,6 @@ namespace NoteAlarm2000
                 }
                 else
                 {
-                    // The name is copied to a local so each button's click lambda dispatches its
-                    // own name.
-                    string cap = btnName;
                     Button btn = new Button();
                     btn.Name = "tb_" + btnName;
                     btn.Text = btnName;
@@ -414,7 +410,7 @@ namespace NoteAlarm2000
                     btn.Left = bx; btn.Top = 3;
                     // The button caption doubles as the command key in TbClick, so renaming an
                     // entry requires a matching case there.
-                    btn.Click += (_, __) => TbClick(cap);
+                    btn.Click += (_, __) => TbClick(btnName);
                     toolBar.Controls.Add(btn);
                     bx += width + 2;
                 }
@@ -496,7 +492,7 @@ namespace NoteAlarm2000
             {
                 // The " px" suffix is stripped so the item text parses back to the integer size.
                 int newSize = int.Parse(cbo.SelectedItem.ToString().Replace(" px", ""));
-                rtbNote.Font = new Font("Courier New", (float)newSize);
+                rtbNote.Font = new Font("Courier New", newSize);
                 SetStatus("Font size: " + newSize.ToString() + "px");
             }
             dlg.Dispose();
@@ -1051,7 +1047,7 @@ namespace NoteAlarm2000
                 if (dlg.SnoozeMinutes > 0)
                 {
                     // Snooze counts from when the dialog closes, not from the original alarm time.
-                    a.SnoozeUntil = DateTime.Now.AddMinutes((double)dlg.SnoozeMinutes);
+                    a.SnoozeUntil = DateTime.Now.AddMinutes(dlg.SnoozeMinutes);
                     // Fired is cleared so the snooze minute can fire even if the 60 s reset has
                     // not run yet.
                     a.Fired = false;
@@ -1123,9 +1119,9 @@ namespace NoteAlarm2000
             foreach (Control c in findPanel.Controls)
             {
                 c.ForeColor = formFg;
-                if (c is TextBox) { ((TextBox)c).BackColor = inputBg; ((TextBox)c).ForeColor = inputFg; }
-                if (c is Button) ((Button)c).BackColor = btnBg;
-                if (c is Label) ((Label)c).BackColor = panelBg;
+                if (c is TextBox) { c.BackColor = inputBg; c.ForeColor = inputFg; }
+                if (c is Button) c.BackColor = btnBg;
+                if (c is Label) c.BackColor = panelBg;
             }
 
             // Section-header labels need manual updates
@@ -1160,11 +1156,11 @@ namespace NoteAlarm2000
                 }
                 else if (c is ComboBox)
                 {
-                    ((ComboBox)c).BackColor = inputBg; ((ComboBox)c).ForeColor = inputFg;
+                    c.BackColor = inputBg; c.ForeColor = inputFg;
                 }
                 if (c is TextBox)
                 {
-                    ((TextBox)c).BackColor = inputBg; ((TextBox)c).ForeColor = inputFg;
+                    c.BackColor = inputBg; c.ForeColor = inputFg;
                 }
                 if (c is DarkDateTimePicker)
                 {
@@ -1174,9 +1170,9 @@ namespace NoteAlarm2000
                     dtp.ForeColor = inputFg;
                     dtp.Invalidate();
                 }
-                if (c is Button) { ((Button)c).BackColor = btnBg; ((Button)c).ForeColor = isDark ? DkText : SystemColors.ControlText; }
+                if (c is Button) { c.BackColor = btnBg; c.ForeColor = isDark ? DkText : SystemColors.ControlText; }
                 // Labels take the panel colour so they do not show as blocks on the form panel.
-                if (c is Label) { ((Label)c).BackColor = panelBg; }
+                if (c is Label) { c.BackColor = panelBg; }
             }
         }
 
@@ -1188,8 +1184,8 @@ namespace NoteAlarm2000
                 // found is skipped without error.
                 if (c.Name == name && c is Label)
                 {
-                    ((Label)c).BackColor = bg;
-                    ((Label)c).ForeColor = fg;
+                    c.BackColor = bg;
+                    c.ForeColor = fg;
                 }
             }
         }
